@@ -1,7 +1,7 @@
 /*
  * Reads and writes the tool's INI settings file as named sections of key=value lines. Section
  * names and keys match without regard to case, and both keep the order they were first seen or
- * added in, so a load followed by a save keeps the file's layout apart from its comments.
+ * added in, so a load followed by a save keeps their order; comments and blank lines are not kept.
  */
 using System;
 using System.Collections.Generic;
